@@ -229,6 +229,7 @@ namespace Costura
 
         static int isAttached;
 
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Attach()
         {
             // Exchange makes the subscription happen once, even when Attach is called repeatedly

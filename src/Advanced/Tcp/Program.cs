@@ -63,7 +63,7 @@ namespace Advanced.Tcp
             {
                 string TxId = args[1];
                 string CodigoGestion = args[2];
-                var Response = BultosHandler.BultosRequest(TxId, CodigoGestion, "10.30.200.71", 9010);
+                var Response = BultosHandler.BultosRequest(TxId, CodigoGestion, System.Configuration.ConfigurationManager.AppSettings["Host"], 9010);
                 LogUtil.Log($"{System.Reflection.MethodBase.GetCurrentMethod().Name} response: {string.Join(", ", Response.RawResponses)}");
             }
             catch (Exception e)
@@ -89,7 +89,7 @@ namespace Advanced.Tcp
 
                 // The range runs from two months back to now, e.g. 15 May gives 15 March;
                 // AddMonths clamps the day, so 30 April gives the last day of February.
-                var Response = SubcuentaHandler.SubcuentaRequest(TxId, Cuit, DateTime.Now.AddMonths(-2), DateTime.Now, "PES", "000", "10.30.200.71", 9010);
+                var Response = SubcuentaHandler.SubcuentaRequest(TxId, Cuit, DateTime.Now.AddMonths(-2), DateTime.Now, "PES", "000", System.Configuration.ConfigurationManager.AppSettings["Host"], 9010);
                 LogUtil.Log($"{System.Reflection.MethodBase.GetCurrentMethod().Name} response: {string.Join(", ", Response.RawResponses)}");
             }
             catch (Exception e)
